@@ -1,0 +1,5 @@
+public class Paths
+{
+    public const string STRUCTURES = "Structures";
+    public const string BABS = "Characters";
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+using TheNeighbourhood.GameModel;
+using SOLLETRO;
+using TNBH.GameLogic;
+
+namespace TheNeighbourhood.GameLogic {
+	public class SuicideCannonCtrl : WeaponCtrl {
+
+		public Character Character { get; set; }
+
+		public override void Reload() {
+			base.Reload();
+			if (_bulletCtrl != null) {
+				SuicideCannonBulletCtrl bullet = (SuicideCannonBulletCtrl)_bulletCtrl;
+				bullet.Character = Character;
+			}
+		}
+	}
+}
