@@ -1,3 +1,4 @@
+using Color = UnityEngine.Color;
 using UnityEngine;
 using TheNeighbourhood.GameLogic;
 using TheNeighbourhood.GameModel;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using SVGImporter.Utils;
 
 namespace SVGImporter.ClipperLib
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using SOLLETRO;
-using SOLLETRO.App;
 using SOLLETRO.Model;
 using SOLLETRO.Utils;
 using NDream.AirConsole;
@@ -547,7 +546,7 @@ namespace TheNeighbourhood.GameLogic
                     SendTeamTo(player);
                     RefreshEveryIngameView();
                 }
-                else if(TheNeighbourhoodCtrl.Model.State == TheNeighbourhoodState.Creation)
+                else if(TheNeighbourhoodCtrl.Model.State == TheNeighbourhoodState.GameCreation)
                 {
                     player.LeaveTeam();
                 }

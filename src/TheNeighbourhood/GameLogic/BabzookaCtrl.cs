@@ -1,8 +1,6 @@
 using TheNeighbourhood.GameLogic;
 using SOLLETRO;
 using TheNeighbourhood.GameModel;
-using TNBH.DialogueSystem;
-using TNBH.GameLogic;
 using SOLLETRO.Utils;
 
 namespace TheNeighbourhood.GameLogic {

@@ -1,8 +1,6 @@
 using UnityEngine;
 using SOLLETRO;
 using TheNeighbourhood.GameModel;
-using TNBH.DialogueSystem;
-using TNBH.GameLogic;
 
 namespace TheNeighbourhood.GameLogic {
 	public class BouncingGrenadeCtrl : WeaponCtrl {

@@ -7,6 +7,7 @@ namespace TheNeighbourhood.GameLogic
     using SOLLETRO.Model;
     using SOLLETRO.Utils;
     using UnityEngine;
+    using Color = UnityEngine.Color;
 
     public class CameraCtrl : GameBehaviour
     {

@@ -1,5 +1,4 @@
 using SOLLETRO;
-using TheNeighbourhood.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using SOLLETRO.Utils;
-using TheNeighbourhood.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -10,6 +10,7 @@ namespace TheNeighbourhood.GameLogic
     using UnityEngine.SceneManagement;
     using System.Collections.Generic;
     using UnityEngine;
+    using AsyncOperation = UnityEngine.AsyncOperation;
 
     public class GameCtrl : GameBehaviour
     {

@@ -6,6 +6,7 @@ namespace TheNeighbourhood.GameLogic
     using SOLLETRO;
     using SOLLETRO.Model;
     using UnityEngine;
+    using Color = UnityEngine.Color;
 
     public class PlayerCtrl : GameBehaviour, IModelCtrl
     {

@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Text;
 using TheNeighbourhood.GameModel;
-using TheNeighbourhood.Networking;
 using UnityEngine;
 
 namespace TheNeighbourhood.GameLogic

@@ -1,5 +1,4 @@
 using SOLLETRO;
-using TheNeighbourhood.GameControllers;
 using TheNeighbourhood.GameModel;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using SVGImporter;
 using System;
 using System.ComponentModel;
 using System.Linq;
-using TheNeighbourhood.GameControllers;
 using TheNeighbourhood.GameModel;
 using UnityEngine;
 

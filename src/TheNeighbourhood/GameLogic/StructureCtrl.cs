@@ -1,3 +1,4 @@
+using Color = UnityEngine.Color;
 using System;
 using System.Collections.Generic;
 using SOLLETRO;

@@ -4,7 +4,6 @@ using SOLLETRO;
 using SOLLETRO.Model;
 using SOLLETRO.Utils;
 using SVGImporter;
-using TheNeighbourhood.FX;
 using TheNeighbourhood.GameModel;
 using UnityEngine;
 using Debug = UnityEngine.Debug;

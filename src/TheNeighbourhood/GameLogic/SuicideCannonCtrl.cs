@@ -1,7 +1,6 @@
 using UnityEngine;
 using TheNeighbourhood.GameModel;
 using SOLLETRO;
-using TNBH.GameLogic;
 
 namespace TheNeighbourhood.GameLogic {
 	public class SuicideCannonCtrl : WeaponCtrl {

@@ -1,15 +1,9 @@
+using Color = UnityEngine.Color;
 using System;
 using System.Linq;
 using System.ComponentModel;
 using SOLLETRO;
-using SOLLETRO.UI;
-using SOLLETRO.UI.Component;
-using SOLLETRO.Rendering;
-using SOLLETRO.Rendering.Camera;
 using SOLLETRO.Model;
-using SOLLETRO.Event;
-using SOLLETRO.WebSocket;
-using SOLLETRO.Audio;
 using TheNeighbourhood.GameModel;
 using SOLLETRO.Utils;
 using UnityEngine;

@@ -1,14 +1,12 @@
+using Color = UnityEngine.Color;
 using System.Collections.Generic;
 using System.Linq;
 using TheNeighbourhood.GameModel;
 using SOLLETRO;
 using SOLLETRO.Model;
 using System.ComponentModel;
-using SharedData;
 using JetBrains.Annotations;
 using SOLLETRO.Utils;
-using TNBH.SharedData;
-using TNBH.DialogueSystem;
 using UnityEngine;
 using UnityEngine.UI;
 

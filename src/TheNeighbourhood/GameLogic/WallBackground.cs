@@ -1,5 +1,6 @@
 using UnityEngine;
 using SOLLETRO;
+using SOLLETRO.Model;
 using TheNeighbourhood.GameModel;
 using System.Collections.Generic;
 using SOLLETRO.Utils;

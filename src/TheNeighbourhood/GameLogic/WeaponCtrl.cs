@@ -1,9 +1,9 @@
+using Color = UnityEngine.Color;
 using UnityEngine;
 using SOLLETRO;
 using SOLLETRO.Model;
 using TheNeighbourhood.GameModel;
 using System.ComponentModel;
-using TNBH.DialogueSystem;
 using SVGImporter;
 
 namespace TheNeighbourhood.GameLogic {

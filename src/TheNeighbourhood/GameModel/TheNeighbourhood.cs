@@ -1,4 +1,3 @@
-using SOLLETRO.GameBehaviour;
 using SOLLETRO.Model;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using SOLLETRO.GameBehaviour;
 using SOLLETRO.Model;
 
 namespace TheNeighbourhood.GameModel

@@ -1,3 +1,4 @@
+using Color = UnityEngine.Color;
 using SOLLETRO;
 using SOLLETRO.Model;
 using JetBrains.Annotations;

@@ -4,7 +4,6 @@ using UnityEngine;
 
 
 using SOLLETRO;
-using SOLLETRO.Controls.Keyboard;
 using SOLLETRO.Utils;
 using TheNeighbourhood.GameLogic;
 using TheNeighbourhood.GameModel;

@@ -1,0 +1,6 @@
+namespace SOLLETRO
+{
+	public class PausableBehaviour : GameBehaviour
+	{
+	}
+}

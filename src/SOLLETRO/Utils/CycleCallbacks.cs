@@ -1,0 +1,8 @@
+namespace SOLLETRO.Utils
+{
+	public delegate void CycleStateChangedCallback();
+
+	public delegate void CycleTickedCallback(float time, float frequency);
+
+	public delegate void CyclePerformedCallback(int loop);
+}

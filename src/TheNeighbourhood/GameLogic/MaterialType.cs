@@ -1,0 +1,4 @@
+namespace TheNeighbourhood.GameLogic
+{
+    public enum MaterialType { None, Wood, Cowpeople, Flowers, Furniture }
+}

@@ -1,0 +1,12 @@
+using System;
+using UnityEngine;
+
+namespace TheNeighbourhood.GameLogic
+{
+    [Serializable]
+    public struct SuicideBulletSkin
+    {
+        public string characterName;
+        public GameObject skin;
+    }
+}
