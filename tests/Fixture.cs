@@ -18,7 +18,7 @@ namespace Tests
     {
         public static TheNeighbourhood.GameModel.TheNeighbourhood Model { get { return TheNeighbourhoodCtrl.Model; } }
 
-        public static TheNeighbourhoodCtrl Boot()
+        public static TheNeighbourhoodCtrl Boot(params string[] neutralStructures)
         {
             Engine.Reset();
             AirConsole.Reset();
@@ -30,7 +30,24 @@ namespace Tests
             ClearStatic(typeof(SoundManager), "_instance");
             ClearStatic(typeof(TNBH), "_instance");
             ClearStatic(typeof(PowerupsMeta), "_instance");
+            ClearStatic(typeof(MaterialsProperties), "_instance");
+            Scenes.Install(neutralStructures.Length > 0 ? neutralStructures : new[] { "Shield" });
             return Program.Boot();
+        }
+
+        /// <summary>
+        /// Two phones join, one in each team, and the master starts the game
+        /// </summary>
+        public static void StartGame(params string[] neutralStructures)
+        {
+            Boot(neutralStructures);
+            Connect(1, 2);
+            Program.Wait(1.1f);
+            Press(1, "buttoncreategame");
+            Press(1, "buttonjointeam1");
+            Press(2, "buttonjointeam2");
+            Press(1, "buttonstartgame");
+            Program.Wait(1.2f);
         }
 
         public static void Connect(params int[] devices)
