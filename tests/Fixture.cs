@@ -40,14 +40,35 @@ namespace Tests
         /// </summary>
         public static void StartGame(params string[] neutralStructures)
         {
+            StartGame(null, neutralStructures);
+        }
+
+        /// <summary>
+        /// The same, with what the phones do in the Creation scene before the start
+        /// </summary>
+        public static void StartGame(System.Action inCreation, params string[] neutralStructures)
+        {
             Boot(neutralStructures);
             Connect(1, 2);
             Program.Wait(1.1f);
             Press(1, "buttoncreategame");
             Press(1, "buttonjointeam1");
             Press(2, "buttonjointeam2");
+            if (inCreation != null)
+                inCreation();
             Press(1, "buttonstartgame");
             Program.Wait(1.2f);
+        }
+
+        /// <summary>
+        /// A serialized or private field of the game's
+        /// </summary>
+        public static T Get<T>(object target, string field)
+        {
+            System.Type type = target.GetType();
+            while (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) == null)
+                type = type.BaseType;
+            return (T)type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
         }
 
         public static void Connect(params int[] devices)

@@ -40,20 +40,15 @@ namespace Tests
             suicideBullet.tag = "Bullet";
             Program.Set(suicideBullet, "_body", suicideBullet.gameObject.AddComponent<Rigidbody2D>());
 
-            CharacterSounds sounds = Prefab<CharacterSounds>("Sounds");
-            Program.Set(sounds, "_die", Part<AudioSource>(sounds));
-            Bab = Prefab<CharacterCtrl>("bab", ("_name", "bab"), ("_weaponPrefab", Weapon<WeaponCtrl>(Bullet)), ("_soundsPrefab", sounds));
-            Program.Set(Bab, "_animator", Part<Animator>(Bab));
-            Program.Set(Bab, "_weaponContainer", Node("Weapon", Bab.gameObject).transform);
-            Bab.gameObject.AddComponent<Rigidbody2D>();
-            Bab.gameObject.AddComponent<BoxCollider2D>();
-            Register("Characters/bab", Bab);
+            Bab = Character("bab");
+            CharacterCtrl tom = Character("tom");
 
             GameObject weaponName = Node("Weapon name", null);
             Node("Suicide container", weaponName);
             Part<Text>(Node("Name container", weaponName));
             Register("TNBH", Asset<TNBH>(("_premiumStructures", new[] { "Villa" }), ("_weaponName", weaponName.transform),
-                ("_suicideWeapon", Weapon<SuicideCannonCtrl>(suicideBullet)), ("_fallbackBab", Bab),
+                ("_suicideWeapon", Weapon<SuicideCannonCtrl>(suicideBullet)), ("_fallbackBab", tom), ("_excludedBabsFromLatencyMode", new[] { "bab" }),
+                ("_progression", new[] { new TNBH.ProgressionCombination { progressionLevel = 1, availableBabs = { "tom" }, message = "Aim" } }),
                 ("_fingerLine", Node("Finger line", null).transform), ("_fingerCircle", Node("Finger circle", null).transform),
                 ("_fingerStart", Node("Finger start", null).transform)));
 
@@ -77,6 +72,19 @@ namespace Tests
                 if (scene.name == "Creation") BuildCreation();
                 if (scene.name == "Main") BuildMain();
             };
+        }
+
+        static CharacterCtrl Character(string name)
+        {
+            CharacterSounds sounds = Prefab<CharacterSounds>("Sounds");
+            Program.Set(sounds, "_die", Part<AudioSource>(sounds));
+            CharacterCtrl character = Prefab<CharacterCtrl>(name, ("_name", name), ("_weaponPrefab", Weapon<WeaponCtrl>(Bullet)), ("_soundsPrefab", sounds));
+            Program.Set(character, "_animator", Part<Animator>(character));
+            Program.Set(character, "_weaponContainer", Node("Weapon", character.gameObject).transform);
+            character.gameObject.AddComponent<Rigidbody2D>();
+            character.gameObject.AddComponent<BoxCollider2D>();
+            Register("Characters/" + name, character);
+            return character;
         }
 
         public static MaterialsProperties.MaterialMeta Material(MaterialType type, int hitPoints)
@@ -216,7 +224,7 @@ namespace Tests
                 ("_cooldownAlarm", Part<AudioSource>(new GameObject())), ("_cooldown", Label()), ("_scores", new[] { Label() }),
                 ("_modes", new[] { Label() }), ("_teamA", new[] { Label() }), ("_teamB", new[] { Label() }), ("_victoriousTeam", Label()),
                 ("_endBackground", Part<SVGImage>(new GameObject())), ("_teamUIA", TeamUI()), ("_teamUIB", TeamUI()),
-                ("_charactersPelletPrefabs", new[] { new StringPrefabPair { key = "bab", prefab = pellet.transform } }),
+                ("_charactersPelletPrefabs", new[] { new StringPrefabPair { key = "bab", prefab = pellet.transform }, new StringPrefabPair { key = "tom", prefab = pellet.transform } }),
                 ("_tutorialTitle", Label()), ("_tutorialMessage", Label()), ("_tutorialIndication", Label()), ("_currentPlayer", Label()),
                 ("_currentPlayerBackgrounds", new SVGImage[0]), ("_winParticles", Part<ParticleSystem>(new GameObject())),
                 ("_animator", Part<Animator>(new GameObject())));

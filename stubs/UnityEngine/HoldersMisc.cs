@@ -27,8 +27,11 @@ namespace UnityEngine
     }
 
     // Sends nothing: keeps its url, body and headers, and is done at once with an empty answer.
+    // Each request made is also kept in the static list made, so that a host can see what was handed to it.
     public class WWW
     {
+        public static readonly List<WWW> made = new List<WWW>();
+
         public readonly string url;
         public readonly byte[] postData;
         public readonly Dictionary<string, string> headers;
@@ -38,6 +41,7 @@ namespace UnityEngine
             this.url = url;
             this.postData = postData;
             this.headers = headers;
+            made.Add(this);
         }
 
         public bool isDone { get { return true; } }

@@ -333,7 +333,7 @@ namespace TheNeighbourhood.GameLogic
         {
             if (_delay != null)
             {
-                TimerUtil.instance.RemoveDelay(_delay);
+                TimerUtil.instance.RemoveDelay(_delay, false);
                 _delay = null;
                 _model.Cooldown = TNBH.MaxTurnTime;
             }
