@@ -185,11 +185,6 @@ namespace NDream.AirConsole
                 onPremium(deviceId);
         }
 
-        public bool IsConnected(int deviceId)
-        {
-            return _connected.Contains(deviceId);
-        }
-
         private void Record(int? deviceId, object data)
         {
             string json = data is JToken ? ((JToken)data).ToString(Formatting.None) : JsonConvert.SerializeObject(data);

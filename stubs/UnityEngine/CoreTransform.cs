@@ -64,10 +64,6 @@ namespace UnityEngine
 
         private static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
-        public int childCount { get { return children.Count; } }
-
-        public Transform GetChild(int index) { return children[index]; }
-
         // Finds a child by name ("a/b" goes down the path).
         public Transform Find(string name)
         {
