@@ -77,6 +77,18 @@ namespace Tests
                 Program.Feed("connect " + device + " Player" + device);
         }
 
+        /// <summary>
+        /// The current player's phone aims, then fires: the bullet that flies
+        /// </summary>
+        public static BulletCtrl Fire()
+        {
+            string device = RoundCtrl.Model.CurrentPlayer.Id;
+            Program.Feed(device + " {\"launcher\":{\"touch\":true,\"degree\":45,\"distance\":100}}");
+            Program.Wait(0.2f);
+            Program.Feed(device + " {\"launcher\":{\"touch\":false}}");
+            return Object.FindObjectsOfType<BulletCtrl>().Single(b => b.IsCurrent);
+        }
+
         public static void Press(int device, string button)
         {
             Program.Feed(device + " {\"" + button + "\":true}");

@@ -144,10 +144,7 @@ namespace Tests
             Assert.NotEqual(first.Team, second.Team);
 
             // The next turn comes once the fired bullet and the structures stand still
-            Program.Feed(second.Id + " {\"launcher\":{\"touch\":true,\"degree\":45,\"distance\":170}}");
-            Program.Wait(0.5f);
-            Program.Feed(second.Id + " {\"launcher\":{\"touch\":false}}");
-            BulletCtrl bullet = Object.FindObjectsOfType<BulletCtrl>().Single(b => b.IsCurrent);
+            BulletCtrl bullet = Fire();
             Assert.True(bullet.IsMoving);
             bullet.Model.Land();
             Program.Wait(2f);

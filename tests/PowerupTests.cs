@@ -169,18 +169,6 @@ namespace Tests
         }
 
         /// <summary>
-        /// The current player's phone aims and fires: the bullet that flies
-        /// </summary>
-        static BulletCtrl Fire()
-        {
-            string device = RoundCtrl.Model.CurrentPlayer.Id;
-            Program.Feed(device + " {\"launcher\":{\"touch\":true,\"degree\":60,\"distance\":100}}");
-            Program.Wait(0.2f);
-            Program.Feed(device + " {\"launcher\":{\"touch\":false}}");
-            return Object.FindObjectsOfType<BulletCtrl>().Single(b => b.IsCurrent);
-        }
-
-        /// <summary>
         /// The bullet flies far off, out of the game zone
         /// </summary>
         static void FlyOff(BulletCtrl bullet)

@@ -16,13 +16,6 @@ namespace Tests
 
         static void Send(PlayerCtrl player, string json) { Program.Feed(player.Model.Id + " " + json); }
 
-        static BulletCtrl Fire(PlayerCtrl player)
-        {
-            Send(player, AimAt45);
-            Send(player, "{\"launcher\":{\"touch\":false}}");
-            return Object.FindObjectsOfType<BulletCtrl>().Single(b => b.Model.State == BulletState.Launched);
-        }
-
         // Physics' part: the bullet lands at `at` on `on` twice, moving in between
         static void Bounce(BulletCtrl bullet, Collider2D on, Vector3 at)
         {
@@ -69,7 +62,7 @@ namespace Tests
             Assert.DoesNotContain(Object.FindObjectsOfType<AudioSource>(), s => s.clip == triggerClip);
 
             Forget();
-            BulletCtrl bullet = Fire(player);
+            BulletCtrl bullet = Fire();
             Assert.Equal(WeaponState.Fire, bab.WeaponCtrl.Model.State);
             Assert.Null(bullet.transform.parent);
             Assert.False(bullet.Body.isKinematic);
@@ -103,7 +96,7 @@ namespace Tests
             Assert.True(bab.WeaponCtrl.gameObject.activeInHierarchy);
             Assert.Same(bab.WeaponCtrl.Model, bab.Model.Weapon);
             Assert.False((bool)Got(Id(player), "suicide").Last()["can"]);
-            Assert.IsType<SuicideCannonBulletCtrl>(Fire(player));
+            Assert.IsType<SuicideCannonBulletCtrl>(Fire());
         }
 
         [Fact]
@@ -111,7 +104,7 @@ namespace Tests
         {
             StartGame("Rain");
             Program.Wait(2.1f);
-            BulletCtrl stone = Fire(RoundCtrl.CurrentPlayerCtrl);
+            BulletCtrl stone = Fire();
             Bullet model = stone.Model;
             ExplodeByThePowerup(stone);
             Assert.Equal(2, model.Bounces);
@@ -142,7 +135,7 @@ namespace Tests
             StartGame("Boost");
             Program.Wait(2.1f);
             PlayerCtrl player = RoundCtrl.CurrentPlayerCtrl;
-            ExplodeByThePowerup(Fire(player));
+            ExplodeByThePowerup(Fire());
             foreach (Rigidbody2D body in Object.FindObjectsOfType<Rigidbody2D>())
                 body.velocity = Vector2.zero; // all comes to rest
             Program.Wait(1.2f);
@@ -153,7 +146,7 @@ namespace Tests
             WeaponCtrl weapon = player.CharacterCtrl.WeaponCtrl;
             Assert.True(weapon.Model.Boosted);
             Assert.Single(Object.FindObjectsOfType<ParticleSystem>(), p => p.isPlaying);
-            BulletCtrl stone = Fire(player);
+            BulletCtrl stone = Fire();
             Assert.True(stone.Model.Boosted);
             Assert.Equal(40, stone.Model.HitPoints);
             Assert.Equal(6.5f, stone.Body.mass);
