@@ -67,7 +67,13 @@ public static class Program
                 Wait(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture));
                 break;
             default:
-                AirConsole.instance.Send(int.Parse(words[0]), line.Trim().Substring(words[0].Length));
+                int deviceId;
+                if (!int.TryParse(words[0], out deviceId))
+                {
+                    Console.WriteLine("unknown line: " + line);
+                    return;
+                }
+                AirConsole.instance.Send(deviceId, line.Trim().Substring(words[0].Length));
                 break;
         }
         Engine.Frame(FrameTime);

@@ -89,6 +89,7 @@ public class MaterialsTester : MonoBehaviour
 
     public void Reset()
     {
+        if (!Application.isPlaying) return;
         SceneManager.LoadScene(SceneManager.GetActiveScene().name);
     }
     #endregion

@@ -106,6 +106,25 @@ namespace Tests
                 .ToList();
         }
 
+        /// <summary>
+        /// What the game logs while it plays the given part
+        /// </summary>
+        public static string Log(System.Action play)
+        {
+            System.IO.TextWriter console = System.Console.Out;
+            System.IO.StringWriter log = new System.IO.StringWriter();
+            System.Console.SetOut(log);
+            try
+            {
+                play();
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+            return log.ToString();
+        }
+
         public static void Forget()
         {
             AirConsole.instance.sentMessages.Clear();

@@ -28,8 +28,13 @@ namespace Tests
             Assert.Equal(new NotEnoughPlayersException(1).Message, Object.FindObjectOfType<ErrorPopup>().Message);
 
             Press(2, "buttonjointeam2");
-            Press(1, "buttonstartgame");
-            Program.Wait(1.2f);
+            Connect(3); // in no team, a second before the game is on
+            string log = Log(() =>
+            {
+                Press(1, "buttonstartgame");
+                Program.Wait(1.2f);
+            });
+            Assert.DoesNotContain("[error]", log);
             Assert.Equal(TheNeighbourhoodState.InGame, Model.State);
             Assert.Equal("Main", SceneManager.GetActiveScene().name);
             Assert.Equal(new[] { "green", "purple" }, Object.FindObjectsOfType<TeamCtrl>().Select(t => t.Model.Name).OrderBy(n => n));
@@ -63,6 +68,15 @@ namespace Tests
             Assert.Equal(new[] { "Villa", "Villa" }, TeamStructureNames());
             Assert.Equal("Shield", RoundCtrl.Model.CentralStructure.Name);
             Assert.IsType<ShieldPowerupCtrl>(Object.FindObjectOfType<BasePowerupCtrl>().GetComponentInChildren<AbstractPowerupCtrl>());
+
+            // A jointed material of a type with no properties leaves its structure's setup going
+            NeutralStructureCtrl shop = new GameObject("Shop").AddComponent<NeutralStructureCtrl>();
+            GameObject shelf = Scenes.Node("Shelf", shop.gameObject);
+            Program.Set(shelf.AddComponent<StructureMaterialCtrl>(), "_materialType", MaterialType.Furniture);
+            shelf.AddComponent<FixedJoint2D>();
+            Scenes.Wood(Scenes.Node("Roof", shop.gameObject));
+            shop.Setup();
+            Assert.Equal("Shop", ((Structure)shop.GetModel()).Name);
         }
 
         /// <summary>

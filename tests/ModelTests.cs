@@ -21,7 +21,7 @@ namespace Tests
         // ---- Players ----
 
         [Fact]
-        public void Players_SameIdIsRefused_EachSettingsColourIsGivenOnceThenWhite()
+        public void Players_SameIdIsRefused_EachSettingsColourIsGivenOnceThenWhite_ALeaversColourIsGivenAgain()
         {
             IList<Color> settings = ColorUtils.UnityToModelColors(TNBH.PlayerColors);
             var given = new List<Color>();
@@ -40,6 +40,12 @@ namespace Tests
             var late = new Player("late");
             _hood.AddPlayer(late);
             Assert.Equal(Color.White, late.Color);
+
+            _hood.RemovePlayer(late);
+            _hood.RemovePlayer(_hood.Players[0]);
+            var back = new Player("back");
+            _hood.AddPlayer(back);
+            Assert.Equal(given[0], back.Color);
         }
 
         [Fact]

@@ -166,7 +166,7 @@ namespace Tests
             return structure;
         }
 
-        static T Weapon<T>(BulletCtrl bullet) where T : WeaponCtrl
+        public static T Weapon<T>(BulletCtrl bullet) where T : WeaponCtrl
         {
             T weapon = Prefab<T>("Weapon", ("_name", typeof(T).Name), ("_description", "Fires"), ("_bulletPrefab", bullet), ("_trajectoryPointsAmount", 5),
                 ("_predictionTime", 1f), ("_power", 30f), ("_minPower", 5f), ("_boostedParticlesPrefab", Part<ParticleSystem>(null)));
@@ -267,7 +267,7 @@ namespace Tests
             return Node(typeof(T).Name, owner).AddComponent<T>();
         }
 
-        static GameObject Node(string name, GameObject parent)
+        public static GameObject Node(string name, GameObject parent)
         {
             GameObject go = new GameObject(name);
             if (parent == null)
@@ -282,7 +282,7 @@ namespace Tests
             return Fill(new GameObject(name).AddComponent<T>(), fields);
         }
 
-        static T Prefab<T>(string name, params (string, object)[] fields) where T : Component
+        public static T Prefab<T>(string name, params (string, object)[] fields) where T : Component
         {
             return Fill(Node(name, null).AddComponent<T>(), fields);
         }

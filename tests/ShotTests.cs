@@ -222,5 +222,38 @@ namespace Tests
             Engine.Collide(ground, babs[3].GetComponent<Collider2D>(), new Vector2(0, 3.5f));
             Assert.Equal(CharacterState.Dead, babs[3].Model.State);
         }
+
+        [Fact]
+        public void ASplittingBulletLandsOnceEachOfItsRocketsHasLanded()
+        {
+            foreach (int rockets in new[] { 2, 5 })
+            {
+                StartGame(() => Program.Set(Scenes.Bab, "_weaponPrefab", Scenes.Weapon<WeaponCtrl>(Splitting(rockets))));
+                Program.Wait(2.1f);
+                PlayerCtrl player = RoundCtrl.CurrentPlayerCtrl;
+                BulletCtrl bullet = Fire();
+                Press(Id(player), "buttontrigger");
+                BulletCtrl[] miniRockets = Object.FindObjectsOfType<BulletCtrl>().Where(b => b != bullet).ToArray();
+                Assert.Equal(rockets, miniRockets.Length);
+
+                foreach (BulletCtrl rocket in miniRockets.Skip(1))
+                    rocket.Model.Land();
+                Assert.Equal(BulletState.Launched, bullet.Model.State);
+                miniRockets[0].Model.Land();
+                Assert.Equal(BulletState.Landed, bullet.Model.State);
+            }
+        }
+
+        static SplittableBulletCtrl Splitting(int rockets)
+        {
+            SplittableBulletCtrl bullet = Scenes.Prefab<SplittableBulletCtrl>("Splitting", ("_miniRocket", Scenes.Bullet.gameObject),
+                ("_miniRocketForce", 20f), ("_amountOfMiniRockets", rockets), ("_hitPoints", 10), ("_material", new PhysicsMaterial2D()),
+                ("_triggerClip", new SoundConfiguration()), ("_explosionParticles", Scenes.Node("Explosion", null)));
+            Program.Set(bullet, "_status", Scenes.Node("Status", bullet.gameObject));
+            bullet.tag = "Bullet";
+            Program.Set(bullet, "_body", bullet.gameObject.AddComponent<Rigidbody2D>());
+            bullet.gameObject.AddComponent<CircleCollider2D>().radius = 0.5f;
+            return bullet;
+        }
     }
 }

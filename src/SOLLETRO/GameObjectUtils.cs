@@ -54,7 +54,7 @@ namespace SOLLETRO{
 		
 		public static T[] GetComponents<T>(GameObject gameObject) where T : Component{
 			var components = gameObject.GetComponents<T>();
-			if(components == null){
+			if(components == null || components.Length == 0){
 			  throw new MissingComponentException(typeof(T)+" missing.");		
 			}
 			return components as T[];

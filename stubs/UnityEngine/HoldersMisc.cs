@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine): particles, input and web requests; holders that keep what the game sets and do nothing
+// Stand-in for the Unity engine (UnityEngine): particles, input, web requests and the play mode; holders that keep what the game sets and do nothing
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -13,6 +13,12 @@ namespace UnityEngine
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
         public void Clear() { }
+    }
+
+    // The game always runs in play mode here: there is no editor.
+    public static class Application
+    {
+        public static bool isPlaying { get { return true; } }
     }
 
     // Nothing is ever pressed; the mouse stays at the origin.

@@ -123,6 +123,11 @@ namespace UnityEngine
             Core.DestroyNow(obj);
         }
 
+        public static void DestroyImmediate(Object obj)
+        {
+            Core.DestroyNow(obj);
+        }
+
         // Destroyed after t seconds of game time (at the end of the frame where it falls due).
         public static void Destroy(Object obj, float t)
         {

@@ -67,6 +67,10 @@ namespace TheNeighbourhood.GameLogic
             TheNeighbourhoodCtrl.ModelReady -= OnNeighbourhoodCtrlModelReady;
             RoundCtrl.CurrentPlayerChanged -= OnCurrentPlayerChanged;
             RoundCtrl.RoundPropertyChanged -= OnRoundPropertyChanged;
+            if(TheNeighbourhoodCtrl.Model != null)
+            {
+                TheNeighbourhoodCtrl.Model.PropertyChanged -= OnNeighbourhoodCtrlModelPropertyChanged;
+            }
 
             UnsubscribeFromCurrentPlayer();
         }
@@ -314,7 +318,7 @@ namespace TheNeighbourhood.GameLogic
         
         private void ActionButtonSetLatencyMode(PlayerCtrl player, bool pressed)
         {
-            if (pressed)
+            if (pressed && int.Parse(player.Model.Id) == AirConsole.instance.GetMasterControllerDeviceId())
             {
                 SendLatencyMode(_gameCtrl.ToggleLatencyMode());
             }
@@ -322,7 +326,7 @@ namespace TheNeighbourhood.GameLogic
         
         private void ActionButtonSetMirrorMode(PlayerCtrl player, bool pressed)
         {
-            if (pressed)
+            if (pressed && int.Parse(player.Model.Id) == AirConsole.instance.GetMasterControllerDeviceId())
             {
                 SendMirrorMode(_gameCtrl.ToggleMirrorMode());
             }
@@ -467,7 +471,7 @@ namespace TheNeighbourhood.GameLogic
         
         private void SendTeamTo(PlayerCtrl player)
         {
-            if(player.Model == null)
+            if(player.Model == null || !player.Model.HasTeam)
             {
                 return;
             }
@@ -638,6 +642,7 @@ namespace TheNeighbourhood.GameLogic
         
         private void OnNeighbourhoodCtrlModelReady(object sender, ModelReadyEventArgs e)
         {
+            TheNeighbourhoodCtrl.Model.PropertyChanged -= OnNeighbourhoodCtrlModelPropertyChanged;
             TheNeighbourhoodCtrl.Model.PropertyChanged += OnNeighbourhoodCtrlModelPropertyChanged;
         }
 
@@ -653,6 +658,10 @@ namespace TheNeighbourhood.GameLogic
 
         private void RefreshEveryIngameView()
         {
+            if(RoundCtrl.Model == null)
+            {
+                return;
+            }
             if(RoundCtrl.Model.State == RoundState.Ended)
             {
                 BroadcastView(RoundCtrl.Model.State.ToString());

@@ -236,6 +236,7 @@ namespace TheNeighbourhood.GameLogic
 				var colliders = GetComponentsInChildren<Collider2D>();
 				foreach (var collider in colliders)
 				{
+					collider.enabled = false;
 					Destroy(collider);
 				}
 			}
@@ -426,6 +427,14 @@ namespace TheNeighbourhood.GameLogic
 							_status.transform.localScale = new Vector3(-0.1f, _status.transform.localScale.y, _status.transform.localScale.z);
 						}
 					}
+					else
+					{
+						transform.localScale = Vector3.one;
+						if (_status != null)
+						{
+							_status.transform.localScale = new Vector3(0.1f, _status.transform.localScale.y, _status.transform.localScale.z);
+						}
+					}
 					transform.rotation = Quaternion.AngleAxis(angle, Vector3.forward);
 				}
 			}
@@ -491,9 +500,10 @@ namespace TheNeighbourhood.GameLogic
 				{
 					if (_model.MaxBounces == -1 || _model.Bounces < _model.MaxBounces)
 					{
-						_bounceClip.volume *= (Mathf.Clamp(collision.relativeVelocity.sqrMagnitude, 0, 400f) / 400f);
-						_bounceClip.volume = Mathf.Clamp(_bounceClip.volume, 0.25f, 1f);
-						SoundManager.CreateSound(_bounceClip);
+						SoundConfiguration bounceClip = new SoundConfiguration { clip = _bounceClip.clip, mixerGroup = _bounceClip.mixerGroup, priority = _bounceClip.priority };
+						bounceClip.volume = _bounceClip.volume * (Mathf.Clamp(collision.relativeVelocity.sqrMagnitude, 0, 400f) / 400f);
+						bounceClip.volume = Mathf.Clamp(bounceClip.volume, 0.25f, 1f);
+						SoundManager.CreateSound(bounceClip);
 					}
 					_bouncedThisFrame = true;
 					if (_keepDirectionWhenBouncing)

@@ -90,6 +90,9 @@ namespace TheNeighbourhood.GameLogic
             RoundCtrl.SpecialEventStarted -= this.OnRoundSpecialEventStarted;
             this.UnsubscribeFromCurrentPlayer();
             this.UnsubscribeFromTeams();
+            if (this._currentBulletCtrl != null) {
+                this._currentBulletCtrl.BulletExploded -= this.OnBulletExploded;
+            }
         }
 
         private void Shake()
@@ -312,6 +315,7 @@ namespace TheNeighbourhood.GameLogic
             myMesh.uv = new Vector2[] { new Vector2(0, 0), new Vector2(0, 1), new Vector2(1, 1), new Vector2(1, 0) };
             Gizmos.color = Color.yellow;
             Gizmos.DrawWireMesh(myMesh);
+            DestroyImmediate(myMesh);
         }
     }
 }

@@ -279,9 +279,9 @@ namespace TheNeighbourhood.GameLogic
         public void Flip()
         {
             _flipped = true;
-            transform.rotation = Quaternion.Euler(transform.rotation.x,
-                                                  transform.rotation.y - 180,
-                                                  transform.rotation.z);
+            transform.rotation = Quaternion.Euler(transform.eulerAngles.x,
+                                                  transform.eulerAngles.y - 180,
+                                                  transform.eulerAngles.z);
         }
 
         // Create an instance of a given weapon

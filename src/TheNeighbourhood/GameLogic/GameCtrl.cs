@@ -29,6 +29,7 @@ namespace TheNeighbourhood.GameLogic
         {
             TheNeighbourhoodCtrl.TheNeighbourhoodPropertyChanged -= this.OnTheNeighbourhoodPropertyChanged;
             RoundCtrl.RoundPropertyChanged -= this.OnRoundPropertyChanged;
+            this.UnsubscribeFromModel();
         }
 
         public void Initialize()

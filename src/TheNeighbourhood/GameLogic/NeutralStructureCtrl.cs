@@ -30,7 +30,8 @@ namespace TheNeighbourhood.GameLogic
             foreach (var powerupSpawnPoint in powerupSpawnPoints)
             {
                 AbstractPowerupCtrl powerupCtrl = powerupSpawnPoint.GetPowerup();
-                powerupCtrl.VSetup();
+                if (powerupCtrl != null)
+                    powerupCtrl.VSetup();
             }
         }
     }

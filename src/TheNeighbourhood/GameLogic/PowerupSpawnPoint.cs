@@ -13,6 +13,7 @@ namespace TheNeighbourhood.GameLogic {
         public AbstractPowerupCtrl GetPowerup() {
             if (_availablePowerups.Length == 0) {
                 SOLLETROLogger.Error("There is no available character for this spawn point.", this);
+                return null;
             }
 
             // First, instantiate the base prefab to the spawn point

@@ -71,6 +71,12 @@ namespace TheNeighbourhood.GameLogic
         private void OnDestroy()
         {
             GameCtrl.GamePropertyChanged -= OnGamePropertyChanged;
+            TheNeighbourhoodCtrl.ModelReady -= OnNeighbourhoodCtrlModelReady;
+            if (TheNeighbourhoodCtrl.Model != null)
+            {
+                TheNeighbourhoodCtrl.Model.PlayerLeft -= OnPlayerLeft;
+                TheNeighbourhoodCtrl.Model.PlayerJoin -= OnPlayerJoin;
+            }
             UnsubscribeFromCurrentBullet();
             UnsubscribeFromModel();
             UnsubscribeFromCurrentPlayer();
@@ -239,7 +245,7 @@ namespace TheNeighbourhood.GameLogic
                     OnRoundSpecialEventStarted();
                     EndTurnDelay();
                     EndTurnDetectionDelay();
-                    TimerUtil.instance.CreateDelay(waitingTimer, () =>
+                    _delay = TimerUtil.instance.CreateDelay(waitingTimer, () =>
                     {
                         if (CanTurn)
                             _model.Turn();
@@ -343,7 +349,7 @@ namespace TheNeighbourhood.GameLogic
         {
             if (_endOfTurnDelay != null)
             {
-                TimerUtil.instance.RemoveDelay(_endOfTurnDelay);
+                TimerUtil.instance.RemoveDelay(_endOfTurnDelay, false);
                 _endOfTurnDelay = null;
                 _detectEndOfTurn = false;
             }
@@ -394,7 +400,7 @@ namespace TheNeighbourhood.GameLogic
                     GenerateStructures();
                     TNBH.ProgressionCombination combination = TNBH.Progression.FirstOrDefault(c => c.progressionLevel == _model.ProgressionLevel);
                     float delay = TNBH.TimeBeforePlaying + (combination != null ? TNBH.TutorialDisplayDuration : 0);
-                    TimerUtil.instance.CreateDelay(delay, () =>
+                    _delay = TimerUtil.instance.CreateDelay(delay, () =>
                     {
                         Turn();
                     });
@@ -595,6 +601,8 @@ namespace TheNeighbourhood.GameLogic
 
         private void OnNeighbourhoodCtrlModelReady(object sender, ModelReadyEventArgs e)
         {
+            e.Model.PlayerLeft -= OnPlayerLeft;
+            e.Model.PlayerJoin -= OnPlayerJoin;
             e.Model.PlayerLeft += OnPlayerLeft;
             e.Model.PlayerJoin += OnPlayerJoin;
         }

@@ -110,11 +110,16 @@ namespace TheNeighbourhood.GameLogic
                 AirConsole.instance.onGameEnd -= OnGameEnd;
                 AirConsole.instance.onAdShow -= OnAdShow;
                 AirConsole.instance.onAdComplete -= OnAdComplete;
+                AirConsole.instance.onReady -= OnAirConsoleReady;
             }
         }
 
         private void OnCurrentPlayerChanged(object sender, CurrentPlayerChangedEventArgs e)
         {
+            if (_currentPlayerCtrl != null)
+            {
+                _currentPlayerCtrl.Fired -= OnCurrentPlayerFired;
+            }
             _currentPlayerCtrl = e.PlayerCtrl;
             _currentPlayerCtrl.Fired += OnCurrentPlayerFired;
 
@@ -174,6 +179,9 @@ namespace TheNeighbourhood.GameLogic
         private void OnNeighbourhoodCtrlModelReady(object sender, ModelReadyEventArgs e)
         {
             _model = e.Model;
+            _model.PropertyChanged -= OnModelPropertyChanged;
+            _model.PlayerJoin -= OnPlayerJoin;
+            _model.PlayerLeft -= OnPlayerLeft;
             _model.PropertyChanged += OnModelPropertyChanged;
             _model.PlayerJoin += OnPlayerJoin;
             _model.PlayerLeft += OnPlayerLeft;

@@ -140,7 +140,7 @@ namespace TheNeighbourhood.GameLogic
             float angleBullets = 10f;
             if (_spreadType == SpreadType.Around)
             {
-                angleBullets = Mathf.RoundToInt(360 / nbMiniRockets);
+                angleBullets = 360f / nbMiniRockets;
             }
             var velocity = Body.velocity;
             Body.isKinematic = true;
@@ -216,7 +216,7 @@ namespace TheNeighbourhood.GameLogic
                 if (model.State == BulletState.Landed || model.State == BulletState.Destroyed || model.State == BulletState.Failed) {
                     model.PropertyChanged -= OnMiniRocketPropertyChanged;
                     _checkedMiniBullet++;
-                    if (_checkedMiniBullet >= 3) {
+                    if (_checkedMiniBullet >= _miniBullets.Length) {
                         _model.Land();
                     }
                 }

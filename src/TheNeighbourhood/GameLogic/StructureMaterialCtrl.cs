@@ -100,11 +100,14 @@ namespace TheNeighbourhood.GameLogic
 
             _joints = GetComponents<FixedJoint2D>();
 
-            foreach (var joint in _joints)
+            if (materialMeta != null)
             {
-                joint.frequency = materialMeta.JointsFrequency;
-                joint.breakForce = _applyMetaOnJoints ? materialMeta.JointsBreakForce : 8000;
-                joint.dampingRatio = materialMeta.JointsDampingRatio;
+                foreach (var joint in _joints)
+                {
+                    joint.frequency = materialMeta.JointsFrequency;
+                    joint.breakForce = _applyMetaOnJoints ? materialMeta.JointsBreakForce : 8000;
+                    joint.dampingRatio = materialMeta.JointsDampingRatio;
+                }
             }
         }
 
@@ -220,7 +223,7 @@ namespace TheNeighbourhood.GameLogic
             particles.transform.localScale = Vector3.one;
             particles.Play();
 
-            TimerUtil.instance.CreateDelay(6f, () => Destroy(particles));
+            TimerUtil.instance.CreateDelay(6f, () => { if (particles != null) Destroy(particles.gameObject); });
 
 
         }

@@ -64,7 +64,10 @@ namespace TheNeighbourhood.GameLogic
                 _model.PropertyChanged -= OnModelPropertyChanged;
             }
 
-            UnsubscribeFromCharacters();
+            if (_characters != null)
+            {
+                UnsubscribeFromCharacters();
+            }
         }
 
         public void Setup(TeamStructure model)

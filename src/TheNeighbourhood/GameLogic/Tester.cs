@@ -43,6 +43,9 @@ namespace TheNeighbourhood.GameLogic
 
         private void SubscribeToEvents()
         {
+            RoundCtrl.CurrentPlayerChanged -= OnCurrentPlayerChanged;
+            GameCtrl.GamePropertyChanged -= OnGamePropertyChanged;
+            _bot.Fired -= OnBotFired;
             RoundCtrl.CurrentPlayerChanged += OnCurrentPlayerChanged;
             GameCtrl.GamePropertyChanged += OnGamePropertyChanged;
 
@@ -259,6 +262,7 @@ namespace TheNeighbourhood.GameLogic
         private void OnDestroy()
         {
             RoundCtrl.CurrentPlayerChanged -= OnCurrentPlayerChanged;
+            GameCtrl.GamePropertyChanged -= OnGamePropertyChanged;
         }
 
         private Player GetPlayer( string id )

@@ -49,7 +49,7 @@ namespace TheNeighbourhood.GameLogic {
             TimerUtil.instance.CreateDelay(
                 6f,
                 delegate {
-                    Destroy(instance);
+                    if (instance != null) Destroy(instance.gameObject);
                 });
 
             RemoveMaterials();

@@ -159,8 +159,8 @@ namespace TheNeighbourhood.GameLogic {
 		public virtual void Reload() {
 			BulletCtrl bulletCtrl = null;
 			// Reset weapon rotation
-			transform.localRotation = Quaternion.Euler(transform.localRotation.x, transform.localRotation.y, 0f);
-			if (IsCharged && _bulletCtrl.Model.State == BulletState.Discharged) {
+			transform.localRotation = Quaternion.Euler(transform.localEulerAngles.x, transform.localEulerAngles.y, 0f);
+			if (IsCharged) {
 				bulletCtrl = _bulletCtrl;
 			} else {
 				bulletCtrl = RegisterAndGetBullet();
@@ -244,7 +244,7 @@ namespace TheNeighbourhood.GameLogic {
 
 		protected virtual void DestroyBoostParticles() {
 			if (_boostedWeaponParticles != null) {
-				Destroy(_boostedWeaponParticles);
+				Destroy(_boostedWeaponParticles.gameObject);
 			}
 		}
 

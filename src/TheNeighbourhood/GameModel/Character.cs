@@ -62,7 +62,8 @@ namespace TheNeighbourhood.GameModel
 
         public void Taunt()
         {
-            State = CharacterState.Taunt;
+            if( _state != CharacterState.Dead )
+                State = CharacterState.Taunt;
         }
 
         public bool Standby()

@@ -147,6 +147,7 @@ namespace TheNeighbourhood.GameModel
 				{
 					previousPlayer.CanSuicide = false;
 					previousPlayer.IsTurn = false;
+					previousPlayer.CurrentCharacter.PropertyChanged -= OnCurrentCharacterPropertyChanged;
 					previousPlayer.CurrentCharacter = null;
 				}
 

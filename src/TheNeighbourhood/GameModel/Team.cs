@@ -163,6 +163,10 @@ namespace TheNeighbourhood.GameModel
 
 		public void PrepareForTheRound()
 		{
+			foreach (Powerup powerup in Powerups)
+			{
+				powerup.Deactivated -= OnPowerupDeactivated;
+			}
 			Powerups.Clear();
 			RoundScore = 0;
 		}

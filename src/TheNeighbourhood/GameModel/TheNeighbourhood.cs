@@ -151,6 +151,9 @@ namespace TheNeighbourhood.GameModel
 			{
 				Team team = player.Team;
 
+				if (!player.Color.Equals(Color.White))
+					_availableColors.Add(player.Color);
+
 				player.LeaveTeam();
 
 				PlayerLeftEventArgs args = new PlayerLeftEventArgs(player, team);
@@ -168,7 +171,7 @@ namespace TheNeighbourhood.GameModel
 			if (_availableColors.Count > 0)
 			{
 				Random rand = new Random();
-				int index = rand.Next(0, _availableColors.Count - 1);
+				int index = rand.Next(0, _availableColors.Count);
 
 				Color color = _availableColors[index];
 

@@ -180,6 +180,11 @@ namespace TheNeighbourhood.GameView
 
 		void SetNewRound(Round round)
 		{
+			if (_roundModel != null)
+			{
+				_roundModel.PropertyChanged -= OnRoundPropertyChanged;
+				_roundModel.RoundEnded -= OnRoundEnded;
+			}
 			_roundModel = _gameModel.CurrentRound;
 			_roundModel.PropertyChanged += OnRoundPropertyChanged;
 			_roundModel.RoundEnded += OnRoundEnded;
@@ -255,6 +260,15 @@ namespace TheNeighbourhood.GameView
 		{
 			_teamUIA.Team = teamA;
 			_teamUIB.Team = teamB;
+
+			if (_teamAModel != null)
+			{
+				_teamAModel.PropertyChanged -= OnTeamPropertyChanged;
+			}
+			if (_teamBModel != null)
+			{
+				_teamBModel.PropertyChanged -= OnTeamPropertyChanged;
+			}
 
 			_teamAModel = teamA;
 			_teamBModel = teamB;

@@ -143,6 +143,8 @@ namespace TheNeighbourhood.GameView
 		{
 			if (e.PropertyName == AbstractModel.GetPropertyName<IList<Player>>(() => _team.Players))
 			{
+				UnsubscribeFromPlayers();
+				SubscribeToPlayers();
 				UpdatePlayers();
 			}
 		}

@@ -24,7 +24,9 @@ namespace TowerBuilder.GameLogic
                     inGame.transform.parent = spawnDef.container;
                     inGame.transform.localPosition = Vector3.zero;
                     GameManager.instance.RegisterBehaviour(inGame.gameObject, true, true, true);
-                } catch (Exception) { }
+                } catch (Exception e) {
+                    SOLLETROLogger.Error(e.Message, this);
+                }
             }
         }
 
