@@ -192,6 +192,7 @@ namespace TheNeighbourhood.GameModel
 			{
 				_currentPlayer.IsTurn = false;
 				_currentPlayer.CurrentCharacter.Standby();
+				_currentPlayer.CurrentCharacter.PropertyChanged -= OnCurrentCharacterPropertyChanged;
 				_currentPlayer.CurrentCharacter = null;
 			}
 			CurrentPlayer = null;
