@@ -45,11 +45,11 @@ namespace SOLLETRO{
 		
 		public static T GetComponent<T>(GameObject gameObject) where T : Component
 		{
-			Component component = gameObject.GetComponent<T>();
+			T component = gameObject.GetComponent<T>();
 			if(component == null){
 				throw new MissingComponentException(typeof(T)+" missing.");	
 			}
-			return component as T;
+			return component;
 		}
 		
 		public static T[] GetComponents<T>(GameObject gameObject) where T : Component{
@@ -57,17 +57,17 @@ namespace SOLLETRO{
 			if(components == null || components.Length == 0){
 			  throw new MissingComponentException(typeof(T)+" missing.");		
 			}
-			return components as T[];
+			return components;
 		}
 		
 		public static T FindObjectOfType<T>() where T : Component
 		{
-			Component gdo = UnityEngine.Object.FindObjectOfType<T>();
+			T gdo = UnityEngine.Object.FindObjectOfType<T>();
 			if (gdo == null)
 			{
 				throw new MissingComponentException(typeof(T) + " missing.");
 			}
-			return gdo as T;
+			return gdo;
 		}
 		
 		public static T CopyComponent<T>(T original, GameObject destination) where T : Component
@@ -87,7 +87,7 @@ namespace SOLLETRO{
 				if(!property.CanWrite || !property.CanWrite || property.Name == "name" || property.Name == "density"){ continue;}
 				property.SetValue(dst, property.GetValue(original,null), null);
 			}
-			return dst as T;
+			return dst;
 		}
 		
 	}

@@ -207,8 +207,8 @@ namespace TheNeighbourhood.GameLogic
             }            
             else if ((bool)data["touch"])
             {
-                var cd = Mathf.Clamp(d, 0, (float)POWER_MAX);
-                player.Aim(deg, cd/(float)POWER_MAX);
+                var cd = Mathf.Clamp(d, 0, POWER_MAX);
+                player.Aim(deg, cd/POWER_MAX);
             }
             else
             {

@@ -37,7 +37,7 @@ namespace TheNeighbourhood.GameLogic
             // Activate and rebuild
             if (_ctrl.HandleActivation(activer))
             {
-                var particles = Instantiate(_particles, transform.position, transform.rotation) as GameObject;
+                var particles = Instantiate(_particles, transform.position, transform.rotation);
                 Destroy(particles, 2f);
 
                 // Remove SVG and Rigidbodies

@@ -293,7 +293,7 @@ namespace TheNeighbourhood.GameLogic
                 var hitBullet = rigidbody.transform.GetComponent<BulletCtrl>();
 
                 Vector2 hitVector;
-                hitVector = (Vector2)(collider.transform.position - this.transform.position);
+                hitVector = collider.transform.position - this.transform.position;
                 Vector2 shotVector = closestHit.point - new Vector2(this.transform.position.x, this.transform.position.y);
                 Debug.DrawLine(closestHit.point, this.transform.position, Color.magenta, 5f);
                 float hitAngle = Mathf.Atan2(hitVector.y, hitVector.x) * Mathf.Rad2Deg;

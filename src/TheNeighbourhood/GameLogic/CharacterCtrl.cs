@@ -245,7 +245,7 @@ namespace TheNeighbourhood.GameLogic
         {
             // Create the weapon and get the model
             _weaponCtrl = CreateWeapon<WeaponCtrl>(_weaponPrefab);
-            _weaponName = (Instantiate(TNBH.WeaponName) as Transform).gameObject;
+            _weaponName = Instantiate(TNBH.WeaponName).gameObject;
             _weaponName.transform.SetParent(_weaponContainer);
             _weaponName.transform.position = transform.position + Vector3.down * .5f;
 
@@ -287,7 +287,7 @@ namespace TheNeighbourhood.GameLogic
         // Create an instance of a given weapon
         private T CreateWeapon<T>(T prefab) where T : WeaponCtrl
         {
-            T weaponCtrl = Instantiate(prefab) as T;
+            T weaponCtrl = Instantiate(prefab);
             weaponCtrl.name = "Weapon(Clone)";
             weaponCtrl.transform.parent = (_weaponContainer == null) ? transform : _weaponContainer;
             weaponCtrl.transform.localPosition = Vector3.zero;

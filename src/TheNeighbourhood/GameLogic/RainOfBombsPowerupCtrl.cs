@@ -49,7 +49,7 @@ namespace TheNeighbourhood.GameLogic
 
         private void CreateRocket(Vector2 position)
         {
-            BulletCtrl bullet = Instantiate(_rocket, position, _rocket.transform.rotation) as BulletCtrl;
+            BulletCtrl bullet = Instantiate(_rocket, position, _rocket.transform.rotation);
            
             GameManager.instance.RegisterBehaviour(bullet.gameObject, true, true, true);
             bullet.VSetupBullet();

@@ -40,7 +40,7 @@ namespace TheNeighbourhood.GameLogic
 
         private ShieldCtrl CreateShieldAt(Transform transform)
         {
-            ShieldCtrl shield = Instantiate(_shieldPrefab) as ShieldCtrl;
+            ShieldCtrl shield = Instantiate(_shieldPrefab);
             shield.transform.parent = transform;
             shield.transform.localPosition = Vector3.zero;
             shield.transform.rotation = transform.rotation;

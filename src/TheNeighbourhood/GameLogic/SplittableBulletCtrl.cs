@@ -159,7 +159,7 @@ namespace TheNeighbourhood.GameLogic
             _miniBullets = new BulletCtrl[nbMiniRockets];
             for (var i = 0; i < nbMiniRockets; ++i)
             {
-                float angle = -(((float)nbMiniRockets / 2f) * angleBullets) + (float)i * angleBullets + (angleBullets / 2f);
+                float angle = -((nbMiniRockets / 2f) * angleBullets) + i * angleBullets + (angleBullets / 2f);
                 _miniBullets[i] = CreateMiniBullet(angle, velocity);
             }
             _miniBulletToFollow = _miniBullets[0].gameObject;

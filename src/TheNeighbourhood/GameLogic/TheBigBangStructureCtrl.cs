@@ -127,7 +127,7 @@ namespace TheNeighbourhood.GameLogic {
 				Rigidbody2D rigi = pair.Key.GetComponent<Rigidbody2D>();
 				BulletCtrl bulletCtrl = rigi.transform.GetComponent<BulletCtrl>();
 
-				Vector2 expToObj = (Vector2)(explodingObject.transform.position - _explosionCenter);
+				Vector2 expToObj = explodingObject.transform.position - _explosionCenter;
 				Vector2 expToPoint = closestHit.point - new Vector2(_explosionCenter.x, _explosionCenter.y);
 				Debug.DrawLine(closestHit.point, _explosionCenter, Color.magenta, 5);
 

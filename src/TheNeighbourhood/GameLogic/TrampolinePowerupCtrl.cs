@@ -26,7 +26,7 @@ namespace TheNeighbourhood.GameLogic
         // Create => :START
         private void CreateTrampoline(TrampolineConfigurator config)
         {
-            _trampoline = Instantiate(_trampolinePrefab) as TrampolineCtrl;
+            _trampoline = Instantiate(_trampolinePrefab);
             _trampoline.Config = config;
             GameManager.instance.RegisterBehaviour(_trampoline.gameObject, true, true, true);
         }

@@ -264,7 +264,7 @@ namespace TheNeighbourhood.GameLogic {
 			Vector2 pos = _bulletSpawnPoint.position;
 
 			int positionCountsTracked = (int)(_predictionTime / constantStep);
-			int step = Mathf.CeilToInt((float)positionCountsTracked / (float)_trajectoryPointsAmount);
+			int step = Mathf.CeilToInt((float)positionCountsTracked / _trajectoryPointsAmount);
 			float checkPointAt = 0f;
 			int pointIndex = 0;
 			for (int i = 0; i < positionCountsTracked; i++) {

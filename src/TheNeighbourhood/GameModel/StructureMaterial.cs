@@ -68,7 +68,7 @@ namespace TheNeighbourhood.GameModel
             if (HitPoints > 0)
                 HitPoints -= amount;
 
-            var damageRatio = (float)_hitPoints / (float)_initialHitPoints;
+            var damageRatio = (float)_hitPoints / _initialHitPoints;
 
             if (damageRatio >= 0.6f && _state != StructureMaterialState.Good)
             {

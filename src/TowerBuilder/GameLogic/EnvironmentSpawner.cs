@@ -20,7 +20,7 @@ namespace TowerBuilder.GameLogic
                 this.ClearChildren(spawnDef.container);
                 try {
                     var ground = spawnDef.prefabs[UnityEngine.Random.Range(0, spawnDef.prefabs.Length)];
-                    var inGame = Instantiate(ground) as Transform;
+                    var inGame = Instantiate(ground);
                     inGame.transform.parent = spawnDef.container;
                     inGame.transform.localPosition = Vector3.zero;
                     GameManager.instance.RegisterBehaviour(inGame.gameObject, true, true, true);
