@@ -54,7 +54,7 @@ namespace TheNeighbourhood.GameLogic
 
             if (hit.collider != null) {
                 this.Flip();
-            } else if (this.transform.position.x >= Bird.BOUNDARY && Mathf.Sign(this._speed) == 1f || this.transform.position.x <= -50f && Mathf.Sign(this._speed) == -1f) {
+            } else if (this.transform.position.x >= Bird.BOUNDARY && Mathf.Sign(this._speed) == 1f || this.transform.position.x <= -Bird.BOUNDARY && Mathf.Sign(this._speed) == -1f) {
                 this.Flip();
             }
         }

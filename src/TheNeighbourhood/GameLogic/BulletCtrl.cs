@@ -407,7 +407,7 @@ namespace TheNeighbourhood.GameLogic
 				}
 			}
             groundCollider.tag = "Ground Only";
-			groundCollider.layer = 9; //Ground layer
+			groundCollider.layer = Layer.GROUND_ONLY;
 		}
 
 		protected virtual void OrientateBullet () {

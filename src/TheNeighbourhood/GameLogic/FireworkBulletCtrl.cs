@@ -44,7 +44,7 @@ namespace TheNeighbourhood.GameLogic
 			base.VSetupBullet();
 			_nfOfRotation = 0;
             UpdateText();
-            _distance = Random.Range(42f, 42f);
+            _distance = Random.Range(MIN_INIT_DISTANCE, MAX_INIT_DISTANCE);
         }
 
         public override void Boost()
@@ -120,7 +120,7 @@ namespace TheNeighbourhood.GameLogic
 
         void UpdateText()
         {
-            _status.GetComponentInChildren<Text>().text = string.Format(string.Format(_baseText, 3 - _nfOfRotation));
+            _status.GetComponentInChildren<Text>().text = string.Format(string.Format(_baseText, MAX_TRIGGER - _nfOfRotation));
         }
 
         protected override bool OnCollisionEnter2D(Collision2D collision)

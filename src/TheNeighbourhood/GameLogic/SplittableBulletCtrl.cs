@@ -174,7 +174,7 @@ namespace TheNeighbourhood.GameLogic
                         {
                             return;
                         }
-                        mB.gameObject.layer = 10;
+                        mB.gameObject.layer = Layer.BULLET;
                     }
                 });
             }

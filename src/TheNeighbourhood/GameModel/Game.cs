@@ -68,7 +68,7 @@ namespace TheNeighbourhood.GameModel
                 {
                     if( team.Players.Count < MIN_PLAYERS_PER_TEAM )
                     {
-                        throw new NotEnoughPlayersException( 1 );
+                        throw new NotEnoughPlayersException( MIN_PLAYERS_PER_TEAM );
                     }
                 }
                 _rounds = CreateRounds( _gameMode, _teams );
