@@ -84,7 +84,7 @@ namespace SOLLETRO{
 			PropertyInfo[] properties = type.GetProperties();
 			foreach (PropertyInfo property in properties)
 			{
-				if(!property.CanWrite || !property.CanWrite || property.Name == "name" || property.Name == "density"){ continue;}
+				if(!property.CanWrite || property.Name == "name" || property.Name == "density"){ continue;}
 				property.SetValue(dst, property.GetValue(original,null), null);
 			}
 			return dst;

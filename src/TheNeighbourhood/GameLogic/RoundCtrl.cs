@@ -161,7 +161,7 @@ namespace TheNeighbourhood.GameLogic
             }
 
             Transform neutralSpawn = GameObject.FindGameObjectWithTag("Neutral spawn").transform;
-            NeutralStructureCtrl neutralCtrl = CreateStructureAt<NeutralStructureCtrl>(neutralSpawn, centralStructure != null ? centralStructure : null);
+            NeutralStructureCtrl neutralCtrl = CreateStructureAt<NeutralStructureCtrl>(neutralSpawn, centralStructure);
             neutralCtrl.Setup();
             _model.CentralStructure = neutralCtrl.Model as NeutralStructure;
 

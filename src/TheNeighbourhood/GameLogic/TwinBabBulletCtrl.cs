@@ -166,20 +166,16 @@ namespace TheNeighbourhood.GameLogic
             if (_patrolDirection == sign)
 			{
                 _patrolDirection *= -1;
-                Vector3 temp = _patrolRightP;
-                Vector3 temp2 = _patrolLeftP;
                 if (sign > 0)
                 {
-                    temp = transform.position;
-                    temp2 = transform.position + (Vector3.left * _patrolDistance);
+                    _patrolRightP = transform.position;
+                    _patrolLeftP = transform.position + (Vector3.left * _patrolDistance);
                 }
                 else
                 {
-                    temp = transform.position + (Vector3.right * _patrolDistance);
-                    temp2 = transform.position;
+                    _patrolRightP = transform.position + (Vector3.right * _patrolDistance);
+                    _patrolLeftP = transform.position;
                 }
-                _patrolRightP = temp;
-                _patrolLeftP = temp2;
             }
         }
 
@@ -285,8 +281,7 @@ namespace TheNeighbourhood.GameLogic
         }
         private void UpdateText(bool showCount)
         {
-            var s = showCount ? string.Format(_baseText, _maxTriggers - _nbTriggers) : "Tap!!!";
-            _status.GetComponentInChildren<Text>().text = s;
+            _status.GetComponentInChildren<Text>().text = showCount ? string.Format(_baseText, _maxTriggers - _nbTriggers) : "Tap!!!";
         }
     }
 }

@@ -191,8 +191,7 @@ namespace TheNeighbourhood.GameModel
 
         private Round CreateRound(IList<Team> teams)
         {
-            Round round = new Round(teams, _createdRounds += 1, this);
-            return round;
+            return new Round(teams, _createdRounds += 1, this);
         }
 
         private void OnCurrentRoundEnded( object sender, RoundEndedEventArgs args )

@@ -215,9 +215,7 @@ namespace TheNeighbourhood.GameModel
 				t.PrepareForTheRound();
 				_teamStructures.Add(t.Structure);
 				t.Structure.TeamLost += OnTeamLost;
-				var tempState = teamVictoriousState;
-				var currentState = t.WasVictorious;
-				teamVictoriousState = tempState & currentState;
+				teamVictoriousState = teamVictoriousState & t.WasVictorious;
 			}
 			if(!teamVictoriousState.HasValue)
 			{

@@ -114,9 +114,6 @@ namespace TheNeighbourhood.GameModel
 
                     if (!player.HasTeam)
                     {
-                        // Get current round
-                        Round round = _currentGame.CurrentRound;
-
                         // Try to get the smallest team to join it
 
                         Team doctorTeam = _currentGame.Teams.OrderBy(t => t.Players.Count).FirstOrDefault();

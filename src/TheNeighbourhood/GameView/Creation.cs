@@ -290,7 +290,7 @@ namespace TheNeighbourhood.GameView
 				SetPlayersToTeam(_teamModelB.Players, _teamBPlayers);
 			}
 
-			IList<Player> teamlessPlayers = _model.Players.Where(p => p.HasTeam == false).ToList(); ;
+			IList<Player> teamlessPlayers = _model.Players.Where(p => p.HasTeam == false).ToList();
 			SetPlayersToTeam(teamlessPlayers, _teamLessPlayers);
 		}
 
@@ -324,8 +324,7 @@ namespace TheNeighbourhood.GameView
 
 		private PlayerListItem GetListItem()
 		{
-			PlayerListItem listItem = Instantiate<PlayerListItem>(_listItemPrefab);
-			return listItem;
+			return Instantiate<PlayerListItem>(_listItemPrefab);
 		}
 
 		private void OnStructureSelectedHandler (object sender, StructureChangedEventArgs e)
