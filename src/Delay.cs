@@ -4,8 +4,8 @@ using UnityEngine;
 public class Delay
 {
 	public float m_duration;
-	public float m_ts;
-	public float m_tx;
+	public float m_timeScale;
+	public float m_elapsedTime;
 	public bool m_removeNext;
 	
 	private Action<float> m_tickedCallback;
@@ -16,7 +16,7 @@ public class Delay
 		m_callback = Callback;
 		m_tickedCallback = TickedCallback;
 		m_removeNext = false;
-		m_ts = 1;
+		m_timeScale = 1;
 	}
 	
 	public void End(bool withCallback){
@@ -29,7 +29,7 @@ public class Delay
 	
 	public void Tick(){
 		if(m_tickedCallback != null){
-			m_tickedCallback(m_tx);
+			m_tickedCallback(m_elapsedTime);
 		}
 	}
 }

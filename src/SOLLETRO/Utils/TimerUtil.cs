@@ -63,11 +63,11 @@ namespace SOLLETRO.Utils
 				
 				var delay = m_delays[i];
 				
-				delay.m_tx += Time.deltaTime * delay.m_ts;
+				delay.m_elapsedTime += Time.deltaTime * delay.m_timeScale;
 				
 				delay.Tick();
 				
-				if(delay.m_tx >= delay.m_duration || delay.m_removeNext){
+				if(delay.m_elapsedTime >= delay.m_duration || delay.m_removeNext){
 					if(!delay.m_removeNext){
 						delay.End(true);
 					}

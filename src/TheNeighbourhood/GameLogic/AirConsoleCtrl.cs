@@ -182,18 +182,18 @@ namespace TheNeighbourhood.GameLogic
 
         private void ActionLauncher(PlayerCtrl player, JToken data)
         {
-            float d = 0;
-            float deg = 0;
+            float distance = 0;
+            float degree = 0;
             bool cancel = false;
 
             if (data["distance"] != null)
             {
-                d = (float) data["distance"];
+                distance = (float) data["distance"];
             }
 
             if (data["degree"] != null)
             {
-                deg = (float) data["degree"];
+                degree = (float) data["degree"];
             }
 
             if (data["cancelled"] != null)
@@ -207,8 +207,8 @@ namespace TheNeighbourhood.GameLogic
             }            
             else if ((bool)data["touch"])
             {
-                var cd = Mathf.Clamp(d, 0, POWER_MAX);
-                player.Aim(deg, cd/POWER_MAX);
+                var clampedDistance = Mathf.Clamp(distance, 0, POWER_MAX);
+                player.Aim(degree, clampedDistance/POWER_MAX);
             }
             else
             {
@@ -414,12 +414,12 @@ namespace TheNeighbourhood.GameLogic
 
             TNBH.TeamConfiguration[] teamDatas = TNBH.Teams;
             JArray teamListJson = new JArray();
-            foreach(var ft in teamDatas)
+            foreach(var team in teamDatas)
             {
                 JObject teamJson = new JObject();
 
-                teamJson.Add("color", ColorUtils.HexString(ft.color));
-                teamJson.Add("team", ft.teamName);
+                teamJson.Add("color", ColorUtils.HexString(team.color));
+                teamJson.Add("team", team.teamName);
 
                 teamListJson.Add(teamJson);
             }

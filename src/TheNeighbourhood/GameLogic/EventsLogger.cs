@@ -41,9 +41,9 @@ namespace TheNeighbourhood.GameLogic
             }
         }
 
-        private void LogPropertyChanged(string s, string p)
+        private void LogPropertyChanged(string modelName, string propertyName)
         {
-            SOLLETROLogger.Info(string.Format("{2:0.00}: <size=14><b><color=#8FB258>{0}</color></b></size>: <b>{1}</b> changed.", s, p, UnityEngine.Time.time));
+            SOLLETROLogger.Info(string.Format("{2:0.00}: <size=14><b><color=#8FB258>{0}</color></b></size>: <b>{1}</b> changed.", modelName, propertyName, UnityEngine.Time.time));
         }
     }
 }

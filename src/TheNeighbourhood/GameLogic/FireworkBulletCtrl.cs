@@ -19,7 +19,7 @@ namespace TheNeighbourhood.GameLogic
 
         float _distance;
         bool _isLooping;
-        int _nfOfRotation;
+        int _nbOfRotation;
         Vector2 _launchedPosition;
         string _baseText;
         float _direction;
@@ -42,7 +42,7 @@ namespace TheNeighbourhood.GameLogic
 
         public override void VSetupBullet () {
 			base.VSetupBullet();
-			_nfOfRotation = 0;
+			_nbOfRotation = 0;
             UpdateText();
             _distance = Random.Range(MIN_INIT_DISTANCE, MAX_INIT_DISTANCE);
         }
@@ -68,7 +68,7 @@ namespace TheNeighbourhood.GameLogic
 		}
 
         void CheckFireworkRotation () {
-			if (_model.State == GameModel.BulletState.Launched && !_isLooping && Vector3.Distance(_launchedPosition, transform.position) > _distance && _nfOfRotation < MAX_TRIGGER)
+			if (_model.State == GameModel.BulletState.Launched && !_isLooping && Vector3.Distance(_launchedPosition, transform.position) > _distance && _nbOfRotation < MAX_TRIGGER)
 			{
 				StartLoop();
 			}
@@ -81,7 +81,7 @@ namespace TheNeighbourhood.GameLogic
 		void StartLoop () {
 			_status.SetActive(true);
 			_isLooping = true;
-			_nfOfRotation++;
+			_nbOfRotation++;
 			_direction = Mathf.Sign(Body.velocity.x);
 			LastVelocity *= SLOW_FACTOR;
 			Body.velocity = LastVelocity;
@@ -120,7 +120,7 @@ namespace TheNeighbourhood.GameLogic
 
         void UpdateText()
         {
-            _status.GetComponentInChildren<Text>().text = string.Format(string.Format(_baseText, MAX_TRIGGER - _nfOfRotation));
+            _status.GetComponentInChildren<Text>().text = string.Format(string.Format(_baseText, MAX_TRIGGER - _nbOfRotation));
         }
 
         protected override bool OnCollisionEnter2D(Collision2D collision)

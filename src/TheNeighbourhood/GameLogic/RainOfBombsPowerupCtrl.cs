@@ -59,8 +59,8 @@ namespace TheNeighbourhood.GameLogic
             bullet.transform.localScale = Vector3.one;
 
             // Give it a little random direction
-            float rad = Random.Range(-45, 45);
-            bullet.Body.AddForce(Quaternion.Euler(new Vector3(0, 0, rad)) * Vector3.down * 4000);
+            float angle = Random.Range(-45, 45);
+            bullet.Body.AddForce(Quaternion.Euler(new Vector3(0, 0, angle)) * Vector3.down * 4000);
 
             // Launch !
             bullet.Model.State = BulletState.Launched;

@@ -518,9 +518,9 @@ namespace TheNeighbourhood.GameLogic
             if (_emptyTeam)
             {
                 bool enoughPlayers = true;
-                foreach (Team p in _model.Teams)
+                foreach (Team team in _model.Teams)
                 {
-                    if (p.Players.Count <= 0)
+                    if (team.Players.Count <= 0)
                         enoughPlayers = false;
                 }
 

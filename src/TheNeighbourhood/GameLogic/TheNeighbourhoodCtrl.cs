@@ -137,9 +137,9 @@ namespace TheNeighbourhood.GameLogic {
                 Destroy(obj);
 
                 // Return player with same id, if there is one
-                TheNeighbourhood.GameModel.Player tmp;
-                if (_model.TryGetPlayer(out tmp, id)) {
-                    ctrl = FindSingleControllerOf<TheNeighbourhood.GameModel.Player, PlayerCtrl>(tmp);
+                TheNeighbourhood.GameModel.Player existing;
+                if (_model.TryGetPlayer(out existing, id)) {
+                    ctrl = FindSingleControllerOf<TheNeighbourhood.GameModel.Player, PlayerCtrl>(existing);
                 }
             }
 
@@ -151,13 +151,13 @@ namespace TheNeighbourhood.GameLogic {
         /// </summary>
         /// <param name="id">The Player ID</param>
         public bool RemovePlayer(string id) {
-            TheNeighbourhood.GameModel.Player tmp;
-            bool b = false;
-            if (_model.TryGetPlayer(out tmp, id)) {
-                b = _model.RemovePlayer(tmp);
+            TheNeighbourhood.GameModel.Player player;
+            bool removed = false;
+            if (_model.TryGetPlayer(out player, id)) {
+                removed = _model.RemovePlayer(player);
             }
 
-            return b;
+            return removed;
         }
 
         /// <summary>

@@ -156,12 +156,12 @@ namespace TheNeighbourhood.GameLogic
             }
         }
 
-        private void Turn (Transform collision)
+        private void Turn (Transform other)
 		{
             if(!_isPatrolling) { 
                 StartPatrolling();
             }
-            Vector3 projection = (collision.position - transform.position);
+            Vector3 projection = (other.position - transform.position);
             float sign = Mathf.Sign(projection.x);
             if (_patrolDirection == sign)
 			{

@@ -66,11 +66,11 @@ namespace TheNeighbourhood.GameModel
 		public void IsAttacked()
 		{
 			Random rnd = new Random();
-			foreach (var cat in _characters)
+			foreach (var character in _characters)
 			{
 				int state = rnd.Next(0, 3);
-				if (state == 1) cat.Panic();
-				else if (state == 2) cat.Angry();
+				if (state == 1) character.Panic();
+				else if (state == 2) character.Angry();
 			}
 		}
 
@@ -151,10 +151,10 @@ namespace TheNeighbourhood.GameModel
 
 			if(_characters.Count == 1)
 			{
-				var currentPlayers = _team.Players.FirstOrDefault(p => p.IsTurn);
-				if(currentPlayers != null)
+				var currentPlayer = _team.Players.FirstOrDefault(p => p.IsTurn);
+				if(currentPlayer != null)
 				{
-					currentPlayers.CanSuicide = true;
+					currentPlayer.CanSuicide = true;
 				}
 			}
 		}

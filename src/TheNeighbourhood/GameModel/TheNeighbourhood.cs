@@ -116,9 +116,9 @@ namespace TheNeighbourhood.GameModel
                     {
                         // Try to get the smallest team to join it
 
-                        Team doctorTeam = _currentGame.Teams.OrderBy(t => t.Players.Count).FirstOrDefault();
-                        if (doctorTeam != null)
-                            player.JoinTeam(doctorTeam);
+                        Team smallestTeam = _currentGame.Teams.OrderBy(t => t.Players.Count).FirstOrDefault();
+                        if (smallestTeam != null)
+                            player.JoinTeam(smallestTeam);
                     }
                     break;
 
