@@ -11,14 +11,14 @@ namespace SVGImporter
     // Draws an SVGAsset in the scene, tinted by color.
     public class SVGRenderer : Behaviour
     {
-        public Color color = new Color(1f, 1f, 1f, 1f);
+        public Color color = Color.white;
         public SVGAsset vectorGraphics;
     }
 
     // Draws an SVGAsset in the UI, tinted by color.
     public class SVGImage : Behaviour
     {
-        public Color color = new Color(1f, 1f, 1f, 1f);
+        public Color color = Color.white;
         public SVGAsset vectorGraphics;
     }
 

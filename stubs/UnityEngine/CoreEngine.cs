@@ -93,7 +93,7 @@ namespace UnityEngine
         private static Vector2 Velocity(Collider2D c)
         {
             Rigidbody2D body = c.attachedRigidbody;
-            return (object)body != null ? body.velocity : new Vector2(0f, 0f);
+            return (object)body != null ? body.velocity : Vector2.zero;
         }
 
         private static void SendToCollider(Collider2D c, string message, object argument)
@@ -132,15 +132,15 @@ namespace UnityEngine
         private static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
 
         // The most derived method of that name and number of parameters, whatever its access.
-        private static MethodInfo FindMessage(Type type, string name, int parameters)
+        private static MethodInfo FindMessage(Type type, string name, int parameterCount)
         {
-            string key = type.AssemblyQualifiedName + ":" + name + ":" + parameters;
+            string key = type.AssemblyQualifiedName + ":" + name + ":" + parameterCount;
             MethodInfo found;
             if (methods.TryGetValue(key, out found)) return found;
             for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             {
                 foreach (MethodInfo m in t.GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                    if (m.Name == name && !m.IsGenericMethodDefinition && m.GetParameters().Length == parameters) { found = m; break; }
+                    if (m.Name == name && !m.IsGenericMethodDefinition && m.GetParameters().Length == parameterCount) { found = m; break; }
                 if (found != null) break;
             }
             methods[key] = found;
@@ -356,12 +356,12 @@ namespace UnityEngine
 
         private static bool Ready(Coroutine c)
         {
-            object y = c.waitingFor;
-            WaitForSeconds w = y as WaitForSeconds;
+            object yielded = c.waitingFor;
+            WaitForSeconds w = yielded as WaitForSeconds;
             if (w != null) return Time.time >= c.waitStart + w.seconds;
-            AsyncOperation op = y as AsyncOperation;
+            AsyncOperation op = yielded as AsyncOperation;
             if (op != null) return op.isDone;
-            Coroutine other = y as Coroutine;
+            Coroutine other = yielded as Coroutine;
             if (other != null) return other.finished;
             return true; // null, a number, anything else: the next frame
         }

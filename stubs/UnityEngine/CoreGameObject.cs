@@ -20,8 +20,7 @@ namespace UnityEngine
         public GameObject(string name)
         {
             this.name = name;
-            Transform t = new Transform();
-            Attach(t);
+            Attach(new Transform());
             Core.Register(this);
         }
 

@@ -8,9 +8,9 @@ namespace UnityEngine
     {
         internal Transform _parent;
         internal readonly List<Transform> children = new List<Transform>();
-        internal Vector3 _localPosition = new Vector3(0f, 0f, 0f);
+        internal Vector3 _localPosition = Vector3.zero;
         internal Quaternion _localRotation = Quaternion.identity;
-        internal Vector3 _localScale = new Vector3(1f, 1f, 1f);
+        internal Vector3 _localScale = Vector3.one;
 
         internal Transform() { }
 
@@ -56,7 +56,7 @@ namespace UnityEngine
             {
                 position = pos;
                 rotation = rot;
-                Vector3 ps = (object)parent != null ? parent.lossyScale : new Vector3(1f, 1f, 1f);
+                Vector3 ps = (object)parent != null ? parent.lossyScale : Vector3.one;
                 _localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
             }
             Core.RefreshTree(gameObject);
@@ -143,9 +143,9 @@ namespace UnityEngine
             get { return (object)_parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale); }
         }
 
-        public Vector3 right { get { return rotation * new Vector3(1f, 0f, 0f); } }
-        public Vector3 up { get { return rotation * new Vector3(0f, 1f, 0f); } }
-        public Vector3 forward { get { return rotation * new Vector3(0f, 0f, 1f); } }
+        public Vector3 right { get { return rotation * Vector3.right; } }
+        public Vector3 up { get { return rotation * Vector3.up; } }
+        public Vector3 forward { get { return rotation * Vector3.forward; } }
 
         // A point of this transform's space, in the world.
         public Vector3 TransformPoint(Vector3 p)

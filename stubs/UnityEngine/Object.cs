@@ -54,7 +54,7 @@ namespace UnityEngine
         {
             if (other == null) return destroyed;
             Object o = other as Object;
-            return o != null ? this == o : false;
+            return o != null && this == o;
         }
 
         public override int GetHashCode()
@@ -78,7 +78,7 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original)
         {
-            return Cloner.Clone(original, null, false, new Vector3(0f, 0f, 0f), Quaternion.identity);
+            return Cloner.Clone(original, null, false, Vector3.zero, Quaternion.identity);
         }
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
@@ -88,7 +88,7 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original, Transform parent)
         {
-            return Cloner.Clone(original, parent, false, new Vector3(0f, 0f, 0f), Quaternion.identity);
+            return Cloner.Clone(original, parent, false, Vector3.zero, Quaternion.identity);
         }
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)

@@ -71,7 +71,7 @@ namespace UnityEngine
         internal virtual bool Cast(Vector2 o, Vector2 d, float max, out float distance, out Vector2 normal)
         {
             distance = 0f;
-            normal = new Vector2(0f, 0f);
+            normal = Vector2.zero;
             return false;
         }
 
@@ -99,7 +99,7 @@ namespace UnityEngine
         internal override bool Cast(Vector2 o, Vector2 d, float max, out float distance, out Vector2 normal)
         {
             distance = 0f;
-            normal = new Vector2(0f, 0f);
+            normal = Vector2.zero;
             Vector2 c = Center;
             float r = WorldRadius;
             Vector2 m = o - c;
@@ -140,12 +140,12 @@ namespace UnityEngine
         internal override bool Cast(Vector2 o, Vector2 d, float max, out float distance, out Vector2 normal)
         {
             distance = 0f;
-            normal = new Vector2(0f, 0f);
+            normal = Vector2.zero;
             Vector2 bmin, bmax;
             WorldBox(out bmin, out bmax);
             if (o.x >= bmin.x && o.x <= bmax.x && o.y >= bmin.y && o.y <= bmax.y) { normal = -d; return true; } // starts inside
             float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
-            Vector2 enter = new Vector2(0f, 0f);
+            Vector2 enter = Vector2.zero;
             for (int axis = 0; axis < 2; axis++)
             {
                 float oa = axis == 0 ? o.x : o.y, da = axis == 0 ? d.x : d.y;
@@ -286,7 +286,7 @@ namespace UnityEngine
         {
             RaycastHit2D best = new RaycastHit2D();
             Vector2 d = direction.normalized;
-            if (d == new Vector2(0f, 0f)) return best;
+            if (d == Vector2.zero) return best;
             float bestDistance = float.PositiveInfinity;
             foreach (Collider2D col in Colliders(layerMask))
             {
