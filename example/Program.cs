@@ -1,5 +1,5 @@
-// The start: a console program that plays Unity's part for the game's persistent object
-// (shared/DESIGN.md, "The start"). It makes the GameObject holding TheNeighbourhoodCtrl, runs frames
+// The start: a console program that plays Unity's part for the game's persistent object.
+// It makes the GameObject holding TheNeighbourhoodCtrl, runs frames
 // of 1/60 s of game time, and reads the phones' lines from standard input:
 //   connect ID NICKNAME | disconnect ID | ID JSON | wait SECONDS
 using System;

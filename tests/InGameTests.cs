@@ -100,7 +100,7 @@ namespace Tests
             StartGame();
             foreach (TeamCtrl team in Object.FindObjectsOfType<TeamCtrl>())
             {
-                Assert.Equal(3, team.Model.Structure.Characters.Count);
+                Assert.Equal(TNBH.MaxNumberOfCharactersPerTeam, team.Model.Structure.Characters.Count);
                 CharacterCtrl bab = TheNeighbourhoodCtrl.FindSingleControllerOf<Character, CharacterCtrl>(team.Model.Structure.Characters[0]);
                 Assert.Equal("bab", bab.Name);
                 Assert.Equal(ColorUtils.ModelToUnityColor(team.Model.Color), bab.Color);

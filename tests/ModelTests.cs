@@ -148,8 +148,8 @@ namespace Tests
                 characters.Add(player.CurrentCharacter);
             }
 
-            Player[] g = _green.Players.ToArray();
-            Assert.Equal(new[] { g[0], g[1], g[0] }, players.Where(p => p.Team == _green));
+            Player[] greenPlayers = _green.Players.ToArray();
+            Assert.Equal(new[] { greenPlayers[0], greenPlayers[1], greenPlayers[0] }, players.Where(p => p.Team == _green));
             Assert.Equal(new[] { greens[0], greens[2], greens[0] }, characters.Where(greens.Contains));
             Assert.Equal(purples, characters.Where(purples.Contains));
         }

@@ -114,7 +114,7 @@ namespace Tests
 
             Program.Wait(1.1f);
             BulletCtrl[] rockets = Object.FindObjectsOfType<BulletCtrl>();
-            Assert.Equal(3, rockets.Length);
+            Assert.Equal(PowerupsMeta.RainOfBombsAmount, rockets.Length);
             StructureMaterialCtrl[] floors = Floors();
             Vector3 at = floors[1].transform.position + new Vector3(1, 1.5f, 0);
             rockets[1].transform.position = at + new Vector3(0, 6.2f, 0); // falling by the blast's edge
